@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+using System.Data.Odbc;
+
+namespace NotifierLight
+{
+    public class PlugMain : IEventPlugin
+    {
+        #region Option
+
+        private string dSN = "";
+        private string sQLQuery = "SELECT count(*) FROM Table";
+        private double qryResult = 0;
+        public Event odbc = new Event("ODBC");
+
+        /// <summary>
+        /// The numeric values are what a stored setting maps to. Any value other than Is, Higher or
+        /// Lower falls to the IsNot branch in TimerTick.
+        /// </summary>
+        public enum operate
+        {
+            Is = 0,
+            IsNot = 1,
+            Higher = 2,
+            Lower = 3
+        } ;
+        [Category("ODBC32Bit")]
+        public string DSN
+        {
+            get { return dSN; }
+            set { dSN = value; }
+        }
+
+        [Category("ODBC32Bit")]
+        public string SQLQuery
+        {
+            get { return sQLQuery; }
+            set { sQLQuery = value; }
+        }
+
+        [Category("ODBC32Bit")]
+        public double CompareResult
+        {
+            get { return qryResult; }
+            set { qryResult = value; }
+        }
+
+        private operate OperateHelp;
+        [Category("ODBC32Bit")]
+        public operate Operate
+        {
+            get { return OperateHelp; }
+            set { OperateHelp = value; }
+        }
+        [Category("ODBC32Bit")]
+        public LightSequence Odbc
+        {
+            get
+            {
+                return odbc.Sequence;
+            }
+            set
+            {
+                odbc.Sequence = value;
+            }
+        }
+        #endregion
+
+        #region IEventPlugin Members
+
+        public IEnumerable<Event> GetEvents()
+        {
+            yield return odbc;
+        }
+
+        private System.Threading.Timer timer;
+        private OdbcConnection connection;
+
+        public void StartPlugin()
+        {
+            try
+            {
+                // The DSN is inserted into the connection string as typed, so it must name a
+                // configured data source.
+                this.connection = new OdbcConnection("DSN=" + this.dSN);
+                this.connection.Open();
+
+                //Recurrence
+                int dueTime = 0;
+                int period = 15000;
+
+                // A due time of 0 runs the first check immediately, then every 15000 ms (15
+                // seconds) on a thread-pool thread.
+                this.timer = new Timer(new TimerCallback(this.TimerTick), null, dueTime, period);
+            }
+            catch (Exception)
+            {
+            }
+        }
+        public void StopPlugin()
+        {
+          
+        }
+        #endregion
+
+        public void TimerTick(object obj)
+        {
+            // An empty query leaves the light in whatever state the last tick set.
+            if (this.sQLQuery != "")
+            {
+                switch (this.OperateHelp) {
+                    case operate.Is:
+                        // This is an exact double comparison, so 2.0000001 does not match a target
+                        // of 2.
+                        if (ConvertToDouble(GetResult()) == this.qryResult) {
+                            odbc.IsOn = true;
+                        } else {
+                            odbc.IsOn = false;
+                        }
+                        break;
+                    // Higher is inclusive: with a target of 5, a result of 5 turns the light on.
+                    case operate.Higher:
+                        if (ConvertToDouble(GetResult()) >= this.qryResult) {
+                            odbc.IsOn = true;
+                        } else {
+                            odbc.IsOn = false;
+                        }
+                        break;
+                    case operate.Lower:
+                        if (ConvertToDouble(GetResult()) <= this.qryResult) {
+                            odbc.IsOn = true;
+                        } else {
+                            odbc.IsOn = false;
+                        }
+                        break;
+                    // This branch covers IsNot and any out-of-range enum value.
+                    default:
+                        if (ConvertToDouble(GetResult()) != this.qryResult) {
+                            odbc.IsOn = true;
+                        } else {
+                            odbc.IsOn = false;
+                        }
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Parsing uses the current culture. Unparseable or empty text becomes 0, so a failed query
+        /// is compared as 0; with target 0 and Is, the light turns on.
+        /// </summary>
+        public double ConvertToDouble(string value)
+        {
+            try
+            {
+                return Convert.ToDouble(value);
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        public string GetResult()
+        {
+            string sqlstr = this.sQLQuery;
+            OdbcCommand odbccmd = new OdbcCommand(sqlstr);
+            try
+            {
+                odbccmd.Connection = this.connection;
+                // ExecuteScalar reads the first column of the first row. When there are no rows it
+                // returns null, ToString throws, and the empty string is returned.
+                return odbccmd.ExecuteScalar().ToString();
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+    }
+}
