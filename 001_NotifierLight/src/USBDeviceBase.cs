@@ -1,7 +1,7 @@
 using System;
 using HidSharp;
 using System.Threading;
-using PluginInterface;
+using NotifierLight;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Drawing;

@@ -1,6 +1,6 @@
 namespace NotifierLight
 {
-    using Plugin;
+    using NotifierLight;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -9,7 +9,6 @@ namespace NotifierLight
     using Microsoft.Win32;
     using System.Windows.Forms;
     using System.Windows.Forms.Design;
-    using NotifierLightPlugin;
     using Newtonsoft.Json;
 
     /// <summary>

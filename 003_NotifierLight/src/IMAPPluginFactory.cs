@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Reflection;
 using System.ComponentModel;
 
-using NotifierLight.Plugin;
+using NotifierLight;
 
 namespace NotifierLight
 {
