@@ -71,9 +71,6 @@ namespace NotifierLight {
 		PerformanceCounter cpuCounter;
 
 		public void StartPlugin() {
-			// Due time 0 makes the first tick run at once, possibly before the counter below is
-			// set up.
-			timer = new Timer(TimerTick, null, 0, 1000);
 			cpuCounter = new PerformanceCounter();
 			cpuCounter.CategoryName = "Processor";
 			cpuCounter.CounterName = "% Processor Time";
@@ -82,14 +79,16 @@ namespace NotifierLight {
 			// gives the first timer tick a baseline; the tick reads at 1000 ms intervals after
 			// that.
 			cpuCounter.NextValue(); //first call always returns 0
+			// Due time 0 makes the first tick run at once, so the counter is set up before.
+			timer = new Timer(TimerTick, null, 0, 1000);
 		}
 
 		public void StopPlugin() {
-			cpuCounter.Close();
-			cpuCounter = null;
-
 			timer.Dispose();
 			timer = null;
+
+			cpuCounter.Close();
+			cpuCounter = null;
 		}
 
 		public void TimerTick(object obj) {
