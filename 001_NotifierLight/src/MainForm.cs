@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace NotifierLight
@@ -30,6 +32,16 @@ namespace NotifierLight
             fDoNotDisturb = new ToolStripMenuItem("Do-Not-Disturb", null, (s, e) => ToggleDoNotDisturb());
             fMenu.Items.Add(fDoNotDisturb);
             fMenu.Items.Add("Light test", null, (s, e) => NLInit.SetCurrentEvent(NLInit.Lighttest, true));
+            fMenu.Items.Add(new ToolStripSeparator());
+            var sources = new ToolStripMenuItem("Event sources");
+            sources.DropDownItems.Add("-");
+            sources.DropDownOpening += (s, e) => ListSources(sources);
+            fMenu.Items.Add(sources);
+            var devices = new ToolStripMenuItem("Devices");
+            devices.DropDownItems.Add("-");
+            devices.DropDownOpening += (s, e) => ListDevices(devices);
+            fMenu.Items.Add(devices);
+            fMenu.Items.Add("Options...", null, (s, e) => ShowOptions());
             fMenu.Items.Add(new ToolStripSeparator());
             fMenu.Items.Add("Exit", null, (s, e) => Exit());
             fTray.ContextMenuStrip = fMenu;
@@ -65,6 +77,136 @@ namespace NotifierLight
             if (fDevice == null) return;
             fLightThread = new LightThread(fDevice);
             fLightThread.Start();
+        }
+
+        /// <summary>
+        /// "Add" with every event plug-in factory, then each active source with its settings and
+        /// its removal.
+        /// </summary>
+        private void ListSources(ToolStripMenuItem menu)
+        {
+            menu.DropDownItems.Clear();
+            var add = new ToolStripMenuItem("Add");
+            foreach (var factory in Plugins.Loaded.Plugs)
+            {
+                var f = factory;
+                var image = f as IPluginImageMetadata;
+                add.DropDownItems.Add(new ToolStripMenuItem(f.Name, image != null ? HelpFunctionPool.ResizeImage(image.Icon, 16, 16) : null, (s, e) => AddSource(f)) { ToolTipText = f.Description });
+            }
+            menu.DropDownItems.Add(add);
+            menu.DropDownItems.Add(new ToolStripSeparator());
+            foreach (var source in Plugins.Loaded.EventSources.ToList())
+            {
+                var src = source;
+                var item = new ToolStripMenuItem(src.Factory.Name + " " + src.ID.Substring(0, Math.Min(8, src.ID.Length)));
+                item.DropDownItems.Add("Settings...", null, (s, e) => ShowSourceSettings(src));
+                item.DropDownItems.Add("Remove", null, (s, e) => RemoveSource(src));
+                menu.DropDownItems.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Adds a source of the factory, unless it allows one instance and has it; its settings
+        /// file is written at once.
+        /// </summary>
+        internal EventPlugin AddSource(IEventPluginFactory factory)
+        {
+            if (!factory.AllowMultipleInstances && Plugins.Loaded.EventSources.Any(p => p.Factory == factory))
+            {
+                MessageBox.Show(factory.Name + " runs once only.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return null;
+            }
+            var source = Plugins.Loaded.NewEventPlugin(factory);
+            NLInit.settings.SaveDatPlug(source.ID, source.Instance);
+            NLInit.settings.SaveDat(NLInit.opt);
+            return source;
+        }
+
+        internal void RemoveSource(EventPlugin source)
+        {
+            Plugins.Loaded.RemoveEventPlugin(source);
+            NLInit.settings.SaveDat(NLInit.opt);
+        }
+
+        /// <summary>
+        /// Edits a source's settings, saves them under its ID and restarts it with them.
+        /// </summary>
+        internal void ShowSourceSettings(EventPlugin source)
+        {
+            ShowSettings(source.Factory.Name, source.Instance, null);
+            NLInit.settings.SaveDatPlug(source.ID, source.Instance);
+            source.Instance.StopPlugin();
+            source.Instance.StartPlugin();
+        }
+
+        /// <summary>
+        /// Every device of every factory, the connected one checked, then its settings.
+        /// </summary>
+        private void ListDevices(ToolStripMenuItem menu)
+        {
+            menu.DropDownItems.Clear();
+            foreach (var device in Plugins.Loaded.ListAllDevices())
+            {
+                var d = device;
+                var text = TypeDescriptor.GetProperties(d)["Text"];
+                menu.DropDownItems.Add(new ToolStripMenuItem((text != null ? text.GetValue(d) as string : null) ?? d.Id, null, (s, e) => PickDevice(d)) { Checked = d == Device });
+            }
+            menu.DropDownItems.Add(new ToolStripSeparator());
+            menu.DropDownItems.Add(new ToolStripMenuItem("Device settings...", null, (s, e) =>
+            {
+                ShowSettings(Device.Id, Device, null);
+                NLInit.settings.SaveDatDevice(Device);
+            }) { Enabled = Device != null });
+        }
+
+        /// <summary>
+        /// Makes the device the configured one, switches the old one off and lights the new one.
+        /// </summary>
+        internal void PickDevice(IDevice device)
+        {
+            if (device == Device) return;
+            NLInit.opt.LightDevice = device.Id;
+            SetDevice(Plugins.Loaded.ConnectDevice(false));
+            NLInit.settings.SaveDat(NLInit.opt);
+        }
+
+        /// <summary>
+        /// The options, saved when the dialog closes; advanced mode shows the hidden settings.
+        /// </summary>
+        internal void ShowOptions()
+        {
+            var advanced = new CheckBox { Text = "Advanced mode", Dock = DockStyle.Bottom, Checked = NLInit.opt.AdvancedMode };
+            advanced.CheckedChanged += (s, e) => NLInit.opt.AdvancedMode = advanced.Checked;
+            ShowSettings("Options", NLInit.opt, advanced);
+            NLInit.settings.SaveDat(NLInit.opt);
+        }
+
+        /// <summary>
+        /// A property grid over the object, in a dialog.
+        /// </summary>
+        private void ShowSettings(string title, object obj, Control extra)
+        {
+            var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
+            EventHandler advancedModeChanged = (s, e) =>
+            {
+                // In advanced mode the grid shows the settings that are hidden otherwise.
+                grid.BrowsableAttributes = NLInit.opt.AdvancedMode ? new AttributeCollection() : new AttributeCollection(BrowsableAttribute.Yes);
+                grid.Refresh();
+            };
+            if (obj == NLInit.opt)
+            {
+                advancedModeChanged(null, EventArgs.Empty);
+                NLInit.opt.AdvancedModeChanged += advancedModeChanged;
+            }
+            var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            using (var dialog = new Form { Text = title, Width = 420, Height = 520, StartPosition = FormStartPosition.CenterScreen, CancelButton = close })
+            {
+                dialog.Controls.Add(grid);
+                if (extra != null) dialog.Controls.Add(extra);
+                dialog.Controls.Add(close);
+                dialog.ShowDialog();
+            }
+            NLInit.opt.AdvancedModeChanged -= advancedModeChanged;
         }
 
         public void ToggleDoNotDisturb()

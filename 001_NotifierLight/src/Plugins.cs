@@ -111,9 +111,9 @@ namespace NotifierLight
             fActiveEventPlugins.Remove(plugin);
             NLInit.opt.Sources.Remove(plugin.ID);
 
-            // Drops the plug-in's queued events by their "ID." prefix so none of them remain
-            // current.
-            NLInit.opt.EventQueue.RemoveAll(p => p.StartsWith(plugin.ID + "."));
+            // Drops the plug-in's queued events ("name.ID") by their ".ID" suffix so none of them
+            // remain current.
+            NLInit.opt.EventQueue.RemoveAll(p => p.EndsWith("." + plugin.ID));
             NLInit.settings.RemoveDatPlug(plugin.ID);
             NLInit.UpdateEventQueue();
         }

@@ -61,11 +61,16 @@ namespace NotifierLight
             get
             {
                 // Reading the property refreshes the drop-down with the sorted, de-duplicated
-                // names of the processes running right now.
-                ArrayDropDown.values =
-                    (from O in Process.GetProcesses()
-                     orderby O.ProcessName
-                     select O.ProcessName).Distinct().ToArray();
+                // names of the processes running right now; a process that ends meanwhile has
+                // no name, and the list stays as it was.
+                try
+                {
+                    ArrayDropDown.values =
+                        (from O in Process.GetProcesses()
+                         orderby O.ProcessName
+                         select O.ProcessName).Distinct().ToArray();
+                }
+                catch (System.InvalidOperationException) { }
 
                 return process;
             }

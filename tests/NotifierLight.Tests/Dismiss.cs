@@ -6,7 +6,8 @@ using System.Windows.Forms;
 namespace NotifierLight.Tests
 {
     /// <summary>
-    /// Closes the program's message boxes, as a user clicking OK would, while it is not disposed.
+    /// Closes the program's dialogs, as a user would, while it is not disposed: the message boxes,
+    /// or the windows of a title after an action of the user's on them.
     /// </summary>
     class Dismiss : IDisposable
     {
@@ -14,14 +15,24 @@ namespace NotifierLight.Tests
 
         public static Dismiss MessageBoxes()
         {
+            return Forms(f => f.GetType().Name == "MessageBoxForm", null);
+        }
+
+        public static Dismiss Forms(Func<Form, bool> match, Action<Form> action)
+        {
             var d = new Dismiss();
             new Thread(() =>
             {
                 while (!d.fDone)
                 {
                     Thread.Sleep(200);
-                    foreach (var box in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.GetType().Name == "MessageBoxForm"))
-                        box.BeginInvoke((MethodInvoker)box.Close);
+                    if (d.fDone) break;
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.Visible && match(f)))
+                        form.BeginInvoke((MethodInvoker)(() =>
+                        {
+                            if (action != null) action(form);
+                            form.Close();
+                        }));
                 }
             }) { IsBackground = true }.Start();
             return d;
