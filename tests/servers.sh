@@ -7,7 +7,7 @@ mkdir -p "$D"
 
 # IMAP
 I=$D/imap
-[ -f "$I/run/master.pid" ] && kill "$(cat "$I/run/master.pid")" 2>/dev/null && sleep 1
+pkill -f "dovecot -c $I/dovecot.conf" && sleep 1
 rm -rf "$I"
 mkdir -p "$I/run" "$I/mail/nltest/new" "$I/mail/nltest/cur" "$I/mail/nltest/tmp"
 chown -R nobody:nogroup "$I/mail"
@@ -39,3 +39,28 @@ service imap-login {
 }
 CONF
 dovecot -c "$I/dovecot.conf"
+
+# PostgreSQL on 127.0.0.1:15432, database and user nltest, password secret, table nl_items;
+# the ODBC data source NotifierLightTest in odbc.ini, for ODBCINI.
+P=$D/pg
+BIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+[ -f "$P/postmaster.pid" ] && su postgres -c "$BIN/pg_ctl -D $P stop -m fast" >/dev/null || true
+rm -rf "$P"
+mkdir -p "$P" && chown postgres "$P"
+su postgres -c "$BIN/initdb -D $P -A trust" >/dev/null
+su postgres -c "$BIN/pg_ctl -D $P -l $P/log -w start -o '-p 15432 -k $P -c listen_addresses=127.0.0.1'" >/dev/null
+su postgres -c "psql -h $P -p 15432 -d postgres -q" <<SQL
+CREATE USER nltest PASSWORD 'secret';
+CREATE DATABASE nltest OWNER nltest;
+\c nltest nltest
+CREATE TABLE nl_items (id integer);
+SQL
+cat > "$D/odbc.ini" <<INI
+[NotifierLightTest]
+Driver = PostgreSQL Unicode
+Servername = 127.0.0.1
+Port = 15432
+Database = nltest
+Username = nltest
+Password = secret
+INI

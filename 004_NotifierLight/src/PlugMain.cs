@@ -101,7 +101,9 @@ namespace NotifierLight
         }
         public void StopPlugin()
         {
-          
+            if (this.timer != null) this.timer.Dispose();
+            this.timer = null;
+            if (this.connection != null) this.connection.Close();
         }
         #endregion
 

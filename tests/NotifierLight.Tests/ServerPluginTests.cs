@@ -1,4 +1,5 @@
 using System;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using NotifierLight;
@@ -42,6 +43,81 @@ namespace NotifierLight.Tests
             plug.Password = "wrong";
             plug.TimerTick(null);
             Assert.False(mail.IsOn);
+            Plugins.Loaded.RemoveEventPlugin(source);
+        }
+    
+
+        static OdbcConnection Database()
+        {
+            // unixODBC reads the data sources of tests/servers.sh from ODBCINI.
+            Environment.SetEnvironmentVariable("ODBCINI", "/tmp/notifierlight-servers/odbc.ini");
+            var db = new OdbcConnection("DSN=NotifierLightTest");
+            db.Open();
+            return db;
+        }
+
+        static object Scalar(OdbcConnection db, string sql, params object[] values)
+        {
+            var cmd = new OdbcCommand(sql, db);
+            foreach (var v in values) cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, v);
+            return cmd.ExecuteScalar();
+        }
+
+        // Job 9: the query's scalar is compared with CompareResult by Operate, on each poll.
+        [Fact]
+        public void ODBC_ComparesTheQueryResult()
+        {
+            Env.Reset();
+            using (var db = Database())
+            {
+                Scalar(db, "DELETE FROM nl_items");
+                Scalar(db, "INSERT INTO nl_items (id) VALUES (?), (?)", 1, 2);
+                var source = PluginTests.AddSource("ODBC");
+                dynamic plug = source.Instance;
+                plug.DSN = "NotifierLightTest";
+                plug.SQLQuery = "SELECT count(*) FROM nl_items";
+                plug.CompareResult = 2.0;
+                plug.StopPlugin();
+                plug.StartPlugin();
+                var odbc = ((IEventPlugin)plug).GetEvents().Single();
+                Func<string, bool> on = op =>
+                {
+                    plug.Operate = Enum.Parse(plug.Operate.GetType(), op);
+                    plug.TimerTick(null);
+                    return odbc.IsOn;
+                };
+                Assert.True(on("Is"));
+                Assert.False(on("IsNot"));
+                Assert.True(on("Higher"));
+                Assert.True(on("Lower"));
+                plug.CompareResult = 3.0;
+                Assert.False(on("Higher"));
+                Assert.True(on("Lower"));
+                Assert.True(on("IsNot"));
+                Scalar(db, "DELETE FROM nl_items WHERE id = ?", 2);
+                plug.CompareResult = 2.0;
+                Assert.False(on("Is"));
+
+                // Removed: its connection is closed.
+                Func<long> connections = () => Convert.ToInt64(Scalar(db, "SELECT count(*) FROM pg_stat_activity WHERE datname = ?", "nltest"));
+                Assert.Equal(2, connections());
+                Plugins.Loaded.RemoveEventPlugin(source);
+                Assert.True(Env.Pump(() => connections() == 1));
+            }
+        }
+
+        // A data source that does not exist leaves the light off.
+        [Fact]
+        public void ODBC_UnknownDataSource_StaysOff()
+        {
+            Env.Reset();
+            var source = PluginTests.AddSource("ODBC");
+            dynamic plug = source.Instance;
+            plug.DSN = "NoSuchDataSource";
+            plug.StopPlugin();
+            plug.StartPlugin();
+            System.Threading.Thread.Sleep(200);
+            Assert.False(((IEventPlugin)plug).GetEvents().Single().IsOn);
             Plugins.Loaded.RemoveEventPlugin(source);
         }
     }
