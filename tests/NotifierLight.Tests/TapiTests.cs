@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using NotifierLight;
+using Xunit;
+
+namespace NotifierLight.Tests
+{
+    /// <summary>
+    /// TapiEvents through the TAPI stand-in: a line is a file in TAPI_LINES, and a call state
+    /// written into it is raised on the open line.
+    /// </summary>
+    public class TapiTests
+    {
+        // Job 13: the lines are listed; on the chosen line Offering and DialTone turn IncomingCall
+        // on, Connected turns ConnectedCall on and IncomingCall off, Disconnected and any other
+        // state turn both off.
+        [Fact]
+        public void TapiEvents_FollowTheChosenLinesCallStates()
+        {
+            Env.Reset();
+            var lines = Path.Combine(settings.NLDataFolder, "tapi-lines");
+            Directory.CreateDirectory(lines);
+            File.WriteAllText(Path.Combine(lines, "Line1"), "");
+            File.WriteAllText(Path.Combine(lines, "Line2"), "");
+            Environment.SetEnvironmentVariable("TAPI_LINES", lines);
+            var source = PluginTests.AddSource("TapiEvents");
+            dynamic plug = source.Instance;
+            Assert.Equal("", plug.TapiDevice);
+            Assert.Equal(new[] { "Line1", "Line2" }, ArrayDropDown.values.Select(v => v.ToString()));
+
+            plug.TapiDevice = "Line2";
+            plug.StopPlugin();
+            plug.StartPlugin();
+            var events = ((IEventPlugin)plug).GetEvents().ToArray();
+            Func<string, string> raise = state =>
+            {
+                File.AppendAllText(Path.Combine(lines, "Line2"), state + "\n");
+                System.Threading.Thread.Sleep(400);
+                return (events[0].IsOn ? "I" : "-") + (events[1].IsOn ? "C" : "-");
+            };
+            Assert.Equal("I-", raise("Offering"));
+            Assert.Equal("-C", raise("Connected"));
+            Assert.Equal("--", raise("Disconnected"));
+            Assert.Equal("I-", raise("DialTone"));
+            Assert.Equal("--", raise("Busy"));
+            Plugins.Loaded.RemoveEventPlugin(source);
+        }
+
+        // With no line chosen, starting and stopping leave the program running.
+        [Fact]
+        public void TapiEvents_NoLineChosen_StartsAndStops()
+        {
+            Env.Reset();
+            var source = PluginTests.AddSource("TapiEvents");
+            dynamic plug = source.Instance;
+            plug.TapiDevice = "";
+            plug.StopPlugin();
+            plug.StartPlugin();
+            Plugins.Loaded.RemoveEventPlugin(source);
+            Assert.Empty(Plugins.Loaded.EventSources);
+        }
+    }
+}
