@@ -7,7 +7,8 @@ mkdir -p "$D"
 
 # IMAP
 I=$D/imap
-pkill -f "dovecot -c $I/dovecot.conf" && sleep 1
+pkill -f "dovecot -c $I/dovecot.conf" || true
+for _ in $(seq 50); do (echo >/dev/tcp/127.0.0.1/10143) 2>/dev/null || break; sleep 0.2; done
 rm -rf "$I"
 mkdir -p "$I/run" "$I/mail/nltest/new" "$I/mail/nltest/cur" "$I/mail/nltest/tmp"
 chown -R nobody:nogroup "$I/mail"
