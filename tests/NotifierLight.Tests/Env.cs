@@ -36,6 +36,15 @@ namespace NotifierLight.Tests
             Plugins.Load();
         }
 
+        /// <summary>
+        /// The program's start; its tray window.
+        /// </summary>
+        public static MainForm Start()
+        {
+            Program.Start();
+            return (MainForm)Program.Context.MainForm;
+        }
+
         public static string DataFile(string name)
         {
             return Path.Combine(settings.NLDataFolder, name);

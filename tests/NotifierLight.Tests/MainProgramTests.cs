@@ -13,19 +13,13 @@ namespace NotifierLight.Tests
         const string ScreenBulbRed = @"{ ""options"": { ""LightDevice"": ""ScreenBulb"", ""ShowSplashScreen"": false,
             ""LightTestOnStartup"": false, ""DefaultLight"": { ""Name"": ""Static"", ""Color"": ""Red"" } } }";
 
-        static MainForm Start()
-        {
-            Program.Start();
-            return (MainForm)Program.Context.MainForm;
-        }
-
         // Job 1: the start loads the settings and the plug-ins, restarts the saved sources and
         // lights the configured device.
         [Fact]
         public void Start_RestartsSourcesAndLightsTheConfiguredLamp()
         {
             Env.Reset(ScreenBulbRed.Replace("\"LightTestOnStartup\"", "\"Sources\": { \"p1\": \"Process\" }, \"LightTestOnStartup\""));
-            var form = Start();
+            var form = Env.Start();
             Form lamp = null;
             try
             {
@@ -45,13 +39,13 @@ namespace NotifierLight.Tests
         public void Restart_KeepsTheChangedPatternAndColour()
         {
             Env.Reset(ScreenBulbRed);
-            var form = Start();
+            var form = Env.Start();
             var prop = TypeDescriptor.GetProperties(NLInit.opt)["PauseLight"];
             prop.SetValue(NLInit.opt, prop.Converter.ConvertFromString("Pulse"));
             TypeDescriptor.GetProperties(NLInit.opt.PauseLight)["Color"].SetValue(NLInit.opt.PauseLight, Color.FromArgb(10, 20, 30));
             form.Exit();
 
-            form = Start();
+            form = Env.Start();
             form.Exit();
             Assert.Equal("Pulse", NLInit.opt.PauseLight.Name);
             Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), ((Color)TypeDescriptor.GetProperties(NLInit.opt.PauseLight)["Color"].GetValue(NLInit.opt.PauseLight)).ToArgb());
@@ -66,7 +60,7 @@ namespace NotifierLight.Tests
             Env.Reset("{ not json");
             MainForm form;
             using (Dismiss.MessageBoxes())
-                form = Start();
+                form = Env.Start();
             form.Exit();
             Assert.Equal("None", NLInit.opt.DefaultLight.Name);
             Assert.Null(form.Device);
@@ -78,7 +72,7 @@ namespace NotifierLight.Tests
         public void PauseHotkey_TogglesDoNotDisturb()
         {
             Env.Reset(ScreenBulbRed.Replace("\"LightTestOnStartup\"", "\"PauseLight\": { \"Name\": \"Static\", \"Color\": \"Blue\" }, \"LightTestOnStartup\""));
-            var form = Start();
+            var form = Env.Start();
             try
             {
                 var hotkey = Message.Create(form.Handle, SystemHotkey.WM_HOTKEY, (System.IntPtr)1, System.IntPtr.Zero);

@@ -16,26 +16,20 @@ namespace NotifierLight.Tests
         const string NoDevice = @"{ ""options"": { ""ShowSplashScreen"": false, ""LightTestOnStartup"": false,
             ""DefaultLight"": { ""Name"": ""Static"", ""Color"": ""Red"" } } }";
 
-        static MainForm Start()
-        {
-            Program.Start();
-            return (MainForm)Program.Context.MainForm;
-        }
-
         // Job 4: a source is added with its file, comes back at the next start, is added once
         // only where the factory says so, and its removal drops its file and queue keys.
         [Fact]
         public void EventSource_AddRestartRemove()
         {
             Env.Reset(NoDevice);
-            var form = Start();
+            var form = Env.Start();
             var process = Plugins.Loaded.Plugs.Single(p => p.Name == "Process");
             var source = form.AddSource(process);
             ((dynamic)source.Instance).PlugProcess = Env.Pattern("Blink", Color.Blue);
             NLInit.settings.SaveDatPlug(source.ID, source.Instance);
             form.Exit();
 
-            form = Start();
+            form = Env.Start();
             try
             {
                 source = Plugins.Loaded.EventSources.Single();
@@ -60,7 +54,7 @@ namespace NotifierLight.Tests
         public void PickDevice_LightsItAndTheTrayIcon()
         {
             Env.Reset(NoDevice);
-            var form = Start();
+            var form = Env.Start();
             try
             {
                 Assert.Null(form.Device);
@@ -80,7 +74,7 @@ namespace NotifierLight.Tests
         public void Options_AdvancedModeShowsHiddenSettings_AndClosingSaves()
         {
             Env.Reset(NoDevice);
-            var form = Start();
+            var form = Env.Start();
             AttributeCollection shown = null;
             try
             {
