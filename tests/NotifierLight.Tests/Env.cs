@@ -41,6 +41,13 @@ namespace NotifierLight.Tests
         /// </summary>
         public static MainForm Start()
         {
+            // The Application.Exit of an earlier start leaves a quit for the next message loop,
+            // which would end the next dialog at once: a dialog of its own takes it.
+            using (var flush = new Form { ShowInTaskbar = false, Opacity = 0 })
+            {
+                flush.Shown += (s, e) => flush.Close();
+                flush.ShowDialog();
+            }
             Program.Start();
             return (MainForm)Program.Context.MainForm;
         }

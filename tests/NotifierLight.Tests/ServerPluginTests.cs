@@ -28,6 +28,8 @@ namespace NotifierLight.Tests
             plug.User = "nltest";
             plug.Password = "secret";
             var mail = ((IEventPlugin)plug).GetEvents().Single();
+            foreach (var old in Directory.GetFiles(Maildir + "new").Concat(Directory.GetFiles(Maildir + "cur")))
+                File.Delete(old);
             var name = "nl" + Guid.NewGuid().ToString("N");
             File.WriteAllText(Maildir + "new/" + name, "From: a@example.org\r\nSubject: Hello\r\n\r\nHello\r\n");
             plug.TimerTick(null);

@@ -35,7 +35,8 @@ namespace NotifierLight.Tests
             var events = ((IEventPlugin)plug).GetEvents().ToArray();
             Func<string, string> raise = state =>
             {
-                File.AppendAllText(Path.Combine(lines, "Line2"), state + "\n");
+                // Raised from outside the program, as the telephone does.
+                System.Diagnostics.Process.Start("sh", "-c 'echo " + state + " >> " + Path.Combine(lines, "Line2") + "'").WaitForExit();
                 System.Threading.Thread.Sleep(400);
                 return (events[0].IsOn ? "I" : "-") + (events[1].IsOn ? "C" : "-");
             };

@@ -83,7 +83,7 @@ namespace NotifierLight.Tests
                 Application.ThreadException += (s, e) => Assert.Contains("StartWithWindows", e.Exception.Message);
                 using (Dismiss.Forms(f => f.Text == "Options", dialog =>
                 {
-                                        dialog.Controls.OfType<CheckBox>().Single().Checked = true;
+                    dialog.Controls.OfType<CheckBox>().Single().Checked = true;
                     shown = dialog.Controls.OfType<PropertyGrid>().Single().BrowsableAttributes;
                 }))
                     form.ShowOptions();
