@@ -133,7 +133,7 @@ namespace NotifierLight
         /// </summary>
         internal void ShowSourceSettings(EventPlugin source)
         {
-            ShowSettings(source.Factory.Name, source.Instance, null);
+            ShowSettings(source.Factory.Name, source.Instance);
             NLInit.settings.SaveDatPlug(source.ID, source.Instance);
             source.Instance.StopPlugin();
             source.Instance.StartPlugin();
@@ -154,7 +154,7 @@ namespace NotifierLight
             menu.DropDownItems.Add(new ToolStripSeparator());
             menu.DropDownItems.Add(new ToolStripMenuItem("Device settings...", null, (s, e) =>
             {
-                ShowSettings(Device.Id, Device, null);
+                ShowSettings(Device.Id, Device);
                 NLInit.settings.SaveDatDevice(Device);
             }) { Enabled = Device != null });
         }
@@ -175,29 +175,32 @@ namespace NotifierLight
         /// </summary>
         internal void ShowOptions()
         {
-            var advanced = new CheckBox { Text = "Advanced mode", Dock = DockStyle.Bottom, Checked = NLInit.opt.AdvancedMode };
-            advanced.CheckedChanged += (s, e) => NLInit.opt.AdvancedMode = advanced.Checked;
-            ShowSettings("Options", NLInit.opt, advanced);
-            NLInit.settings.SaveDat(NLInit.opt);
-        }
-
-        /// <summary>
-        /// A property grid over the object, in a dialog.
-        /// </summary>
-        private void ShowSettings(string title, object obj, Control extra)
-        {
-            var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = obj };
+            var grid = new PropertyGrid { SelectedObject = NLInit.opt };
             EventHandler advancedModeChanged = (s, e) =>
             {
-                // In advanced mode the grid shows the settings that are hidden otherwise.
                 grid.BrowsableAttributes = NLInit.opt.AdvancedMode ? new AttributeCollection() : new AttributeCollection(BrowsableAttribute.Yes);
                 grid.Refresh();
             };
-            if (obj == NLInit.opt)
-            {
-                advancedModeChanged(null, EventArgs.Empty);
-                NLInit.opt.AdvancedModeChanged += advancedModeChanged;
-            }
+            advancedModeChanged(null, EventArgs.Empty);
+            NLInit.opt.AdvancedModeChanged += advancedModeChanged;
+            var advanced = new CheckBox { Text = "Advanced mode", Dock = DockStyle.Bottom, Checked = NLInit.opt.AdvancedMode };
+            advanced.CheckedChanged += (s, e) => NLInit.opt.AdvancedMode = advanced.Checked;
+            ShowSettings("Options", grid, advanced);
+            NLInit.opt.AdvancedModeChanged -= advancedModeChanged;
+            NLInit.settings.SaveDat(NLInit.opt);
+        }
+
+        private void ShowSettings(string title, object obj)
+        {
+            ShowSettings(title, new PropertyGrid { SelectedObject = obj }, null);
+        }
+
+        /// <summary>
+        /// The property grid in a dialog, with the extra control under it.
+        /// </summary>
+        private void ShowSettings(string title, PropertyGrid grid, Control extra)
+        {
+            grid.Dock = DockStyle.Fill;
             var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             using (var dialog = new Form { Text = title, Width = 420, Height = 520, StartPosition = FormStartPosition.CenterScreen, CancelButton = close })
             {
@@ -206,7 +209,6 @@ namespace NotifierLight
                 dialog.Controls.Add(close);
                 dialog.ShowDialog();
             }
-            NLInit.opt.AdvancedModeChanged -= advancedModeChanged;
         }
 
         public void ToggleDoNotDisturb()
