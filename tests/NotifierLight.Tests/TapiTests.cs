@@ -14,7 +14,7 @@ namespace NotifierLight.Tests
     {
         // Job 13: the lines are listed; on the chosen line Offering and DialTone turn IncomingCall
         // on, Connected turns ConnectedCall on and IncomingCall off, Disconnected and any other
-        // state turn both off.
+        // state turn both off. Each state is logged.
         [Fact]
         public void TapiEvents_FollowTheChosenLinesCallStates()
         {
@@ -40,7 +40,15 @@ namespace NotifierLight.Tests
                 System.Threading.Thread.Sleep(400);
                 return (events[0].IsOn ? "I" : "-") + (events[1].IsOn ? "C" : "-");
             };
+            var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NotifierLight.log");
+            var logged = File.Exists(log) ? new FileInfo(log).Length : 0;
             Assert.Equal("I-", raise("Offering"));
+            // The program's log4net configuration writes the plug-in's log beside the program.
+            using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                reader.BaseStream.Position = logged;
+                Assert.Contains("[TAPI State] Offering", reader.ReadToEnd());
+            }
             Assert.Equal("-C", raise("Connected"));
             Assert.Equal("--", raise("Disconnected"));
             Assert.Equal("I-", raise("DialTone"));
