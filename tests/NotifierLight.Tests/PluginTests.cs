@@ -85,6 +85,8 @@ namespace NotifierLight.Tests
             Assert.False(plug.CheckDriveSpaceFull("/"));
             Assert.False(plug.CheckCPUUsage());
             plug.CPUUsagePercent = -1;
+            // Mono's CPU counter can read below zero over a sample of a few milliseconds.
+            System.Threading.Thread.Sleep(200);
             Assert.True(plug.CheckCPUUsage());
             Plugins.Loaded.RemoveEventPlugin(source);
         }
