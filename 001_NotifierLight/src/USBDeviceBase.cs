@@ -1,7 +1,6 @@
 using System;
 using HidSharp;
 using System.Threading;
-using NotifierLight;
 using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Drawing;

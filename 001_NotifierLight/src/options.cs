@@ -1,6 +1,5 @@
 namespace NotifierLight
 {
-    using NotifierLight;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.ComponentModel;
 
-using NotifierLight;
 
 namespace NotifierLight
 {
