@@ -63,7 +63,19 @@ namespace NotifierLight
                 foreach (System.Exception e in ex.LoaderExceptions)
                     System.Windows.Forms.MessageBox.Show(e.Message.ToString());
             }
+            catch (TypeLoadException ex)
+            {
+                // Mono reports a plug-in type that does not load in this way.
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
 
+            // A plug-in that does not load fails the whole composition; the program's own patterns
+            // and devices are then composed without the plug-ins, so the imports are never null.
+            if (Plugs == null)
+            {
+                container = new CompositionContainer(new AssemblyCatalog(GetType().Assembly));
+                System.ComponentModel.Composition.AttributedModelServices.ComposeParts(container, this);
+            }
         }
 
         public void StartEventPlugins()

@@ -66,6 +66,35 @@ namespace NotifierLight.Tests
             Assert.Null(form.Device);
         }
 
+        // A plug-in whose dependency is missing: the start shows the error and goes on with the
+        // program's own patterns and devices.
+        [Fact]
+        public void Start_WithAPluginThatDoesNotLoad_GoesOn()
+        {
+            var dependency = Path.Combine(Path.GetTempPath(), "Dependency" + System.Guid.NewGuid() + ".dll");
+            var broken = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "plugins", "Broken.dll");
+            var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+            compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = dependency }, "public class Dependency { }");
+            compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new[] { dependency }, broken), "public class Broken { public static Dependency D; }");
+            File.Delete(dependency);
+            MainForm form = null;
+            try
+            {
+                using (Dismiss.MessageBoxes())
+                {
+                    Env.Reset(ScreenBulbRed);
+                    form = Env.Start();
+                }
+                Assert.Equal("ScreenBulb", form.Device.Id);
+                Assert.True(Env.Pump(() => Env.Lamp().BackColor.ToArgb() == Color.Red.ToArgb()));
+            }
+            finally
+            {
+                File.Delete(broken);
+                if (form != null) form.Exit();
+            }
+        }
+
         // Job 3 and the hotkey: Do-Not-Disturb from WM_HOTKEY plays PauseLight, and again returns
         // to the Available light.
         [Fact]
