@@ -84,16 +84,24 @@ namespace NotifierLight {
 		}
 
 		public void StopPlugin() {
-			timer.Dispose();
-			timer = null;
+			// Disposing the timer does not wait for a tick that is running, so the lock does.
+			lock (this) {
+				timer.Dispose();
+				timer = null;
 
-			cpuCounter.Close();
-			cpuCounter = null;
+				cpuCounter.Close();
+				cpuCounter = null;
+			}
 		}
 
 		public void TimerTick(object obj) {
-			DriveSpaceEvent.IsOn = CheckDriveSpaceFull(driveName);
-			CPUUsageEvent.IsOn = CheckCPUUsage();
+			lock (this) {
+				// A tick that was due before StopPlugin finds the counter gone.
+				if (cpuCounter == null)
+					return;
+				DriveSpaceEvent.IsOn = CheckDriveSpaceFull(driveName);
+				CPUUsageEvent.IsOn = CheckCPUUsage();
+			}
 		}
 
 		/// <summary>
