@@ -95,8 +95,12 @@ namespace NotifierLight
                 // seconds) on a thread-pool thread.
                 this.timer = new Timer(new TimerCallback(this.TimerTick), null, dueTime, period);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Without its connection the source never lights, so a data source that is set
+                // but does not open is reported; a new source has none set yet.
+                if (this.dSN != "")
+                    System.Windows.Forms.MessageBox.Show("Could not open the ODBC data source " + this.dSN + ": " + ex.Message);
             }
         }
         public void StopPlugin()

@@ -108,16 +108,19 @@ namespace NotifierLight.Tests
             }
         }
 
-        // A data source that does not exist leaves the light off.
+        // A data source that does not exist is reported, and leaves the light off.
         [Fact]
-        public void ODBC_UnknownDataSource_StaysOff()
+        public void ODBC_UnknownDataSource_IsReportedAndStaysOff()
         {
             Env.Reset();
             var source = PluginTests.AddSource("ODBC");
             dynamic plug = source.Instance;
             plug.DSN = "NoSuchDataSource";
             plug.StopPlugin();
-            plug.StartPlugin();
+            var reported = false;
+            using (Dismiss.Forms(f => f.GetType().Name == "MessageBoxForm", f => reported = true))
+                plug.StartPlugin();
+            Assert.True(reported);
             System.Threading.Thread.Sleep(200);
             Assert.False(((IEventPlugin)plug).GetEvents().Single().IsOn);
             Plugins.Loaded.RemoveEventPlugin(source);
