@@ -113,14 +113,18 @@ namespace NotifierLight
 
         public void TimerTick(object obj)
         {
-            // An empty query leaves the light in whatever state the last tick set.
+            // An empty query leaves the light in whatever state the last tick set, and so does a
+            // query that fails or gives no value.
             if (this.sQLQuery != "")
             {
+                string result = GetResult();
+                if (result == "")
+                    return;
                 switch (this.OperateHelp) {
                     case operate.Is:
                         // This is an exact double comparison, so 2.0000001 does not match a target
                         // of 2.
-                        if (ConvertToDouble(GetResult()) == this.qryResult) {
+                        if (ConvertToDouble(result) == this.qryResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -128,14 +132,14 @@ namespace NotifierLight
                         break;
                     // Higher is inclusive: with a target of 5, a result of 5 turns the light on.
                     case operate.Higher:
-                        if (ConvertToDouble(GetResult()) >= this.qryResult) {
+                        if (ConvertToDouble(result) >= this.qryResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
                         }
                         break;
                     case operate.Lower:
-                        if (ConvertToDouble(GetResult()) <= this.qryResult) {
+                        if (ConvertToDouble(result) <= this.qryResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -143,7 +147,7 @@ namespace NotifierLight
                         break;
                     // This branch covers IsNot and any out-of-range enum value.
                     default:
-                        if (ConvertToDouble(GetResult()) != this.qryResult) {
+                        if (ConvertToDouble(result) != this.qryResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -154,8 +158,7 @@ namespace NotifierLight
         }
 
         /// <summary>
-        /// Parsing uses the current culture. Unparseable or empty text becomes 0, so a failed query
-        /// is compared as 0; with target 0 and Is, the light turns on.
+        /// Parsing uses the current culture. Unparseable text becomes 0.
         /// </summary>
         public double ConvertToDouble(string value)
         {
@@ -183,6 +186,10 @@ namespace NotifierLight
             catch (Exception)
             {
                 return "";
+            }
+            finally
+            {
+                odbccmd.Dispose();
             }
         }
     }
