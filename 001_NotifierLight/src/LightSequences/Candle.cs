@@ -81,14 +81,15 @@ namespace NotifierLight.LightSequences
                         int steps = 0;
                         int cuttedtime = 0;
                         // Picks a random fade under 400 ms in whole 20 ms slots. It steps once per
-                        // level of the largest channel difference, but at most once per slot, and
-                        // retries while that gives zero.
+                        // level of the largest channel difference (once where the colours are
+                        // equal, as with black), but at most once per slot, and retries while that
+                        // gives zero.
                         while (steps == 0)
                         {
                             int ft = rnd.Next(MaxFadeTimeMS);
                             int ct = ft / minSleepMS;
                             cuttedtime = ct * minSleepMS;
-                            steps = (int)Math.Max(Math.Max(Math.Abs(fromColor.R - toColor.R), Math.Abs(fromColor.G - toColor.G)), Math.Abs(fromColor.B - toColor.B));
+                            steps = (int)Math.Max(1, Math.Max(Math.Max(Math.Abs(fromColor.R - toColor.R), Math.Abs(fromColor.G - toColor.G)), Math.Abs(fromColor.B - toColor.B)));
                             steps = (int)Math.Min(ct, steps);
                         }
 
