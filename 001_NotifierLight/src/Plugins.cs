@@ -157,9 +157,9 @@ namespace NotifierLight
             foreach (var factory in DeviceFactories)
             {
                 // With ConnectFirstDevice on, any real device wins over the configured one; if
-                // that device fails to connect, later factories retry it.
-                var dev = (allowAny && NLInit.opt.ConnectFirstDevice) ? GetAnyRealDevice() : null;
-                dev = dev ?? factory.GetDeviceById(NLInit.opt.LightDevice);
+                // that device fails to connect, the configured one is tried instead.
+                var any = (allowAny && NLInit.opt.ConnectFirstDevice) ? GetAnyRealDevice() : null;
+                var dev = any ?? factory.GetDeviceById(NLInit.opt.LightDevice);
                 if (dev != null)
                 {
                     NLInit.settings.LoadDatDevice(dev);
@@ -167,6 +167,8 @@ namespace NotifierLight
                     // is tried.
                     if (dev.Connect())
                         return dev;                    
+                    if (any != null)
+                        return ConnectDevice(false);
                 }
             }
             return null;
