@@ -210,6 +210,8 @@ namespace NotifierLight.LightSequences
             /// </summary>
             private static object fLock = new object();
 
+            private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(Builder));
+
             public ManualResetEventSlim ExitEvent = new ManualResetEventSlim(false);
 
             public int Count;
@@ -263,9 +265,10 @@ namespace NotifierLight.LightSequences
                         sw.Stop();
                     }
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
-
+                    // An error, e.g. from a device that was unplugged, ends the sequence; the log says why.
+                    log.Error("Light sequence ended by an error", exc);
                 }
                 finally
                 {
