@@ -128,7 +128,9 @@ namespace NotifierLight
                 }
             }
             catch (Exception)
-            { }
+            {
+                MessageBox.Show("Could not save settings for PlugIn: " + name);
+            }
         }
 
         public void RemoveDatPlug(string name)
@@ -139,8 +141,8 @@ namespace NotifierLight
         }
 
         /// <summary>
-        /// Any read or parse error yields an empty map, so a damaged devices.json counts as having
-        /// no saved devices.
+        /// A parse error yields an empty map, so a damaged devices.json counts as having no saved
+        /// devices; an IO error, as with a locked file, throws, so a save does not overwrite it.
         /// </summary>
         private Dictionary<string, JObject> GetDeviceSettings()
         {
@@ -158,6 +160,7 @@ namespace NotifierLight
                     }
                 }
             } 
+            catch (IOException) { throw; }
             catch { }
             return new Dictionary<string, JObject>();
         }
