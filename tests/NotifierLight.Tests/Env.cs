@@ -28,6 +28,7 @@ namespace NotifierLight.Tests
         /// </summary>
         public static void Reset(string settingsJson = null)
         {
+            TakeQuit();
             if (Directory.Exists(settings.NLDataFolder)) Directory.Delete(settings.NLDataFolder, true);
             Directory.CreateDirectory(settings.NLDataFolder);
             if (settingsJson != null)
@@ -41,15 +42,22 @@ namespace NotifierLight.Tests
         /// </summary>
         public static MainForm Start()
         {
-            // The Application.Exit of an earlier start leaves a quit for the next message loop,
-            // which would end the next dialog at once: a dialog of its own takes it.
+            TakeQuit();
+            Program.Start();
+            return (MainForm)Program.Context.MainForm;
+        }
+
+        /// <summary>
+        /// The Application.Exit of an earlier start leaves a quit for the next message loop, which
+        /// would end the next dialog or message box at once: a dialog of its own takes it.
+        /// </summary>
+        static void TakeQuit()
+        {
             using (var flush = new Form { ShowInTaskbar = false, Opacity = 0 })
             {
                 flush.Shown += (s, e) => flush.Close();
                 flush.ShowDialog();
             }
-            Program.Start();
-            return (MainForm)Program.Context.MainForm;
         }
 
         public static string DataFile(string name)

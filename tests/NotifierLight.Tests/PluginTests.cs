@@ -59,6 +59,8 @@ namespace NotifierLight.Tests
                 plug.CheckActive = false;
                 Assert.True(device.WaitFor(Color.Blue));
             });
+            // The process settings are static: later sources begin with the default again.
+            plug.CheckActive = true;
             Plugins.Loaded.RemoveEventPlugin(source);
         }
 
