@@ -35,12 +35,14 @@ namespace NotifierLight
                     // Every media mode is requested so that state changes are reported for calls
                     // of any media type.
                     tapi_line.Open(MediaModes.Unknown | MediaModes.Interactive | MediaModes.AutomatedVoice | MediaModes.G3Fax | MediaModes.G4Fax | MediaModes.DataModem | MediaModes.TeletexBCS | MediaModes.VideotexBCS | MediaModes.Telex | MediaModes.MixedBCS | MediaModes.ADSI | MediaModes.VoiceView | MediaModes.Tdd | MediaModes.DigitalData | MediaModes.Video);
-                    // The handler is attached only after Open succeeds; if Open throws, the
-                    // plug-in keeps running without any call events and nothing is logged.
+                    // The handler is attached only after Open succeeds; if Open throws, or no line
+                    // has that name, the plug-in keeps running without any call events, and the
+                    // failure is logged.
                     tapi_line.CallStateChanged += new EventHandler<CallStateEventArgs>(CallState_Changed);
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    log.Error("Could not open the TAPI line " + tapiDevice, exc);
                 }
             }
         }
