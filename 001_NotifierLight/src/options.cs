@@ -236,7 +236,8 @@ namespace NotifierLight
                     return false;
                 // Counts as enabled only when the stored command is exactly the quoted path of the
                 // running executable; an entry left by a copy in another folder reads as false.
-                return Convert.ToString(key.GetValue("NotifierLight", "")) == string.Format("\"{0}\"", Assembly.GetEntryAssembly().Location);
+                using (key)
+                    return Convert.ToString(key.GetValue("NotifierLight", "")) == string.Format("\"{0}\"", Assembly.GetEntryAssembly().Location);
             }
             set
             {
@@ -249,10 +250,13 @@ namespace NotifierLight
                 if (key == null)
                     return;
 
-                if (value)
-                    key.SetValue("NotifierLight", string.Format("\"{0}\"", Assembly.GetEntryAssembly().Location));
-                else
-                    key.DeleteValue("NotifierLight");
+                using (key)
+                {
+                    if (value)
+                        key.SetValue("NotifierLight", string.Format("\"{0}\"", Assembly.GetEntryAssembly().Location));
+                    else
+                        key.DeleteValue("NotifierLight");
+                }
             }
         }
 
