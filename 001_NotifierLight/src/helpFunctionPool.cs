@@ -26,6 +26,7 @@ namespace NotifierLight
             }
 
             Bitmap img = new Bitmap(newImage);
+            newImage.Dispose();
             return img;
         }
     }
