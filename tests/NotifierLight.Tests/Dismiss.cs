@@ -13,9 +13,9 @@ namespace NotifierLight.Tests
     {
         volatile bool fDone;
 
-        public static Dismiss MessageBoxes()
+        public static Dismiss MessageBoxes(Action<Form> action = null)
         {
-            return Forms(f => f.GetType().Name == "MessageBoxForm", null);
+            return Forms(f => f.GetType().Name == "MessageBoxForm", action);
         }
 
         public static Dismiss Forms(Func<Form, bool> match, Action<Form> action)

@@ -118,7 +118,7 @@ namespace NotifierLight.Tests
             plug.DSN = "NoSuchDataSource";
             plug.StopPlugin();
             var reported = false;
-            using (Dismiss.Forms(f => f.GetType().Name == "MessageBoxForm", f => reported = true))
+            using (Dismiss.MessageBoxes(f => reported = true))
                 plug.StartPlugin();
             Assert.True(reported);
             System.Threading.Thread.Sleep(200);
