@@ -1,5 +1,5 @@
 // Stand-in for JulMar.Atapi, the .NET wrapper of Windows' telephony service (TAPI), which NuGet
-// does not serve and Linux does not have. It holds only what TapiEvents (008) calls. The
+// does not serve and Linux does not have. It holds only what TapiEvents calls. The
 // telephone's part is played by files: every file in the folder that TAPI_LINES names (by default
 // tapi-lines in the temporary folder) is a line of that name, and a call state name written into
 // the file of an open line (e.g. "echo Offering > /tmp/tapi-lines/Line1") is raised as its
