@@ -63,7 +63,7 @@ namespace NotifierLight
         /// Its end callback clears the light test event, so the test ends by itself after the four
         /// blinks.
         /// </summary>
-        static ILightSequence LightTestSequence = new LightSequences.Builder(1, () => NLInit.SetCurrentEvent("NLCore.Lighttest", false))
+        static ILightSequence LightTestSequence = new LightSequences.Builder(1, () => NLInit.SetCurrentEvent(NLInit.Lighttest, false))
                 .Blink(Color.Blue)
                 .Blink(Color.Red)
                 .Blink(Color.Lime)
@@ -75,12 +75,12 @@ namespace NotifierLight
             var et = NLInit.GetCurrentEvent();
             switch (et)
             {
-                case "NLCore.DoNotDisturb":
+                case NLInit.DoNotDisturb:
                     // Built-in core events are checked before any plug-in events.
                     return NLInit.opt.PauseLight;
-                case "NLCore.Default":
+                case NLInit.Default:
                     return NLInit.opt.DefaultLight;
-                case "NLCore.Lighttest":
+                case NLInit.Lighttest:
                     return LightTestSequence;
 
             }
@@ -107,11 +107,11 @@ namespace NotifierLight
                 {
                     Thread.Sleep(_threadwait);
                     CheckEvents();
-                    var et = GetCurrentSequence();
-                    SetSequence(et);
+                    var seq = GetCurrentSequence();
+                    SetSequence(seq);
                     // Reference comparison: the sequence is restarted only when a different object
                     // is selected, not on every poll.
-                    while (et == GetCurrentSequence())
+                    while (seq == GetCurrentSequence())
                     {
                         Thread.Sleep(_threadwait);
                         CheckEvents();
