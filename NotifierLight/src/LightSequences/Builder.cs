@@ -160,14 +160,14 @@ namespace NotifierLight.LightSequences
             // 500 ms gives 10 frames and 255 levels, so 10 steps of 50 ms with green rising 25.5
             // per step.
             int frames = (int)(time.Ticks / MinimumFrameTime.Ticks);
-            int steps = (int)Math.Max(Math.Max(Math.Abs(color.R - fLastColor.R), Math.Abs(color.G - fLastColor.G)), Math.Abs(color.B - fLastColor.B));
+            int steps = Math.Max(Math.Max(Math.Abs(color.R - fLastColor.R), Math.Abs(color.G - fLastColor.G)), Math.Abs(color.B - fLastColor.B));
             steps = Math.Min(frames, steps);
             var itemtime = new TimeSpan(time.Ticks / steps);
 
             var current = fLastColor;
-            float stepr = (float)(checked(color.R - current.R)) / (float)steps;
-            float stepg = (float)(checked(color.G - current.G)) / (float)steps;
-            float stepb = (float)(checked(color.B - current.B)) / (float)steps;
+            float stepr = (float)(checked(color.R - current.R)) / steps;
+            float stepg = (float)(checked(color.G - current.G)) / steps;
+            float stepb = (float)(checked(color.B - current.B)) / steps;
             for (int i = 1; i <= steps; i++)
             {
                 Wait(itemtime);
@@ -238,7 +238,7 @@ namespace NotifierLight.LightSequences
                         while (!ExitEvent.IsSet)
                         {
                             int i;
-                            int interval_len;
+                            int next;
                             TimeSpan ts;
 
                             lock (fLock)
@@ -256,9 +256,9 @@ namespace NotifierLight.LightSequences
                                     (state as IDevice).SetColor(Frames[i].Color);
                             }
 
-                            interval_len = i + 1;
-                            if (interval_len < Frames.Count)
-                                ExitEvent.Wait(Frames[interval_len].Time - ts);
+                            next = i + 1;
+                            if (next < Frames.Count)
+                                ExitEvent.Wait(Frames[next].Time - ts);
                             else
                                 break;
                         }

@@ -44,7 +44,6 @@ namespace NotifierLight.LightSequences
         /// </summary>
         class CandleSequence : ILightSequence
         {
-            private const Int64 TicksPerMS = 10 * 1000;
             private const int minSleepMS = 20;
             private const int MaxFadeTimeMS = 400;
             private const int MaxSleepAfterFadeTimeMS = 200;
@@ -89,13 +88,13 @@ namespace NotifierLight.LightSequences
                             int ft = rnd.Next(MaxFadeTimeMS);
                             int ct = ft / minSleepMS;
                             cuttedtime = ct * minSleepMS;
-                            steps = (int)Math.Max(1, Math.Max(Math.Max(Math.Abs(fromColor.R - toColor.R), Math.Abs(fromColor.G - toColor.G)), Math.Abs(fromColor.B - toColor.B)));
-                            steps = (int)Math.Min(ct, steps);
+                            steps = Math.Max(1, Math.Max(Math.Max(Math.Abs(fromColor.R - toColor.R), Math.Abs(fromColor.G - toColor.G)), Math.Abs(fromColor.B - toColor.B)));
+                            steps = Math.Min(ct, steps);
                         }
 
                         // Example: ft 137 gives 6 slots, or 120 ms. Yellow to a 20% dim (51,51,0)
                         // differs by 204, so the fade takes 6 steps of 20 ms.
-                        var itemTime = new TimeSpan(((Int64)cuttedtime * TicksPerMS) / steps);
+                        var itemTime = new TimeSpan(cuttedtime * TimeSpan.TicksPerMillisecond / steps);
                         Single stepr = (Single)(toColor.R - fromColor.R) / steps;
                         Single stepg = (Single)(toColor.G - fromColor.G) / steps;
                         Single stepb = (Single)(toColor.B - fromColor.B) / steps;
