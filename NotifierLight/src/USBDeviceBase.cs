@@ -127,7 +127,7 @@ namespace NotifierLight
                 // index 1.
                 trbuf[0] = 0x04;
                 fStream.GetFeature(trbuf);
-                return (int)trbuf[1];
+                return trbuf[1];
             }
             catch
             {
@@ -145,7 +145,7 @@ namespace NotifierLight
             // Feature reports must be exactly MaxFeatureReportLength bytes, so shorter data is
             // zero-padded and longer data is truncated. For example, 3 bytes with a maximum of 9
             // are sent as 9 bytes, the last 6 zero.
-            if (data.Length != (int)fDevice.MaxFeatureReportLength)
+            if (data.Length != fDevice.MaxFeatureReportLength)
             {
                 byte[] buf = new byte[fDevice.MaxFeatureReportLength];
                 Array.Copy(data, buf, Math.Min(data.Length, fDevice.MaxFeatureReportLength));

@@ -78,7 +78,7 @@ namespace NotifierLight
                     byte avgG = checked((byte)(totals[1] / sampleCount));
                     byte avgB = checked((byte)(totals[0] / sampleCount));
 
-                    return Color.FromArgb((int)avgR, (int)avgG, (int)avgB);
+                    return Color.FromArgb(avgR, avgG, avgB);
                 }
             }
             finally
