@@ -57,13 +57,11 @@ namespace NotifierLight
         /// </summary>
         public xmlsettings LoadDat()
         {
-            xmlsettings datcfg;
             if (File.Exists(Path.Combine(NLDataFolder, "settings.json")))
             {
                 try
                 {
-                    datcfg = JsonConvert.DeserializeObject<xmlsettings>(File.ReadAllText(Path.Combine(NLDataFolder, "settings.json")));
-                    return datcfg;
+                    return JsonConvert.DeserializeObject<xmlsettings>(File.ReadAllText(Path.Combine(NLDataFolder, "settings.json")));
                 }
                 catch (Exception)
                 {
@@ -75,21 +73,18 @@ namespace NotifierLight
                 }
             }
             MessageBox.Show(NLDataFolder + "\\settings.json not found. Loading defaults!", "Load settings.json", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-            datcfg = new xmlsettings();
-            options opt = new options();
             // Writes a default settings.json so the next start finds a file, yet this call still
             // returns null.
-            this.SaveDat(opt);
+            this.SaveDat(new options());
             return null;
         }
 
         public void SaveDat(options opt)
         {
             // Written in full each time; any settings.json content not held in opt is lost.
-            xmlsettings _se = new xmlsettings() { options = opt };
-            var _tact = JsonConvert.SerializeObject(_se, Formatting.Indented);
+            var json = JsonConvert.SerializeObject(new xmlsettings() { options = opt }, Formatting.Indented);
             if (!Directory.Exists(NLDataFolder)) Directory.CreateDirectory(NLDataFolder);
-            File.WriteAllText(Path.Combine(NLDataFolder, "settings.json"), _tact);
+            File.WriteAllText(Path.Combine(NLDataFolder, "settings.json"), json);
         }
 
         public void LoadDatPlug(string name, object obj)
@@ -154,9 +149,9 @@ namespace NotifierLight
                     {
                         JsonSerializer ser = new JsonSerializer();
                         ser.ContractResolver = new DeviceContractResolver();
-                        Dictionary<string, JObject> device = new Dictionary<string, JObject>();
-                        ser.Populate(file, device);
-                        return device;
+                        Dictionary<string, JObject> devices = new Dictionary<string, JObject>();
+                        ser.Populate(file, devices);
+                        return devices;
                     }
                 }
             } 
