@@ -12,7 +12,7 @@ namespace NotifierLight
 
         private string dSN = "";
         private string sQLQuery = "SELECT count(*) FROM Table";
-        private double qryResult = 0;
+        private double compareResult = 0;
         public Event odbc = new Event("ODBC");
 
         /// <summary>
@@ -43,8 +43,8 @@ namespace NotifierLight
         [Category("ODBC32Bit")]
         public double CompareResult
         {
-            get { return qryResult; }
-            set { qryResult = value; }
+            get { return compareResult; }
+            set { compareResult = value; }
         }
 
         private operate OperateHelp;
@@ -124,7 +124,7 @@ namespace NotifierLight
                     case operate.Is:
                         // This is an exact double comparison, so 2.0000001 does not match a target
                         // of 2.
-                        if (ConvertToDouble(result) == this.qryResult) {
+                        if (ConvertToDouble(result) == this.compareResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -132,14 +132,14 @@ namespace NotifierLight
                         break;
                     // Higher is inclusive: with a target of 5, a result of 5 turns the light on.
                     case operate.Higher:
-                        if (ConvertToDouble(result) >= this.qryResult) {
+                        if (ConvertToDouble(result) >= this.compareResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
                         }
                         break;
                     case operate.Lower:
-                        if (ConvertToDouble(result) <= this.qryResult) {
+                        if (ConvertToDouble(result) <= this.compareResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -147,7 +147,7 @@ namespace NotifierLight
                         break;
                     // This branch covers IsNot and any out-of-range enum value.
                     default:
-                        if (ConvertToDouble(result) != this.qryResult) {
+                        if (ConvertToDouble(result) != this.compareResult) {
                             odbc.IsOn = true;
                         } else {
                             odbc.IsOn = false;
@@ -174,8 +174,7 @@ namespace NotifierLight
 
         public string GetResult()
         {
-            string sqlstr = this.sQLQuery;
-            OdbcCommand odbccmd = new OdbcCommand(sqlstr);
+            OdbcCommand odbccmd = new OdbcCommand(this.sQLQuery);
             try
             {
                 odbccmd.Connection = this.connection;
