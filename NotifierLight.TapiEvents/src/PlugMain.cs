@@ -19,7 +19,7 @@ namespace NotifierLight
         public static string tapiDevice = "";
 
 
-        #region IPlugin Members
+        #region IEventPlugin Members
 
         public void StartPlugin()
         {
@@ -94,7 +94,7 @@ namespace NotifierLight
         #endregion
 
 
-        #region IConnector Members
+        #region Options
         [Description("Light settings for Incoming Call and Dialing")]
         [Category("Tapi Events")]
         public LightSequence IncomingCall
