@@ -11,8 +11,7 @@ namespace NotifierLight
     class USBLight : USBDeviceBase
     {
         /// <summary>
-        /// The lamp's USB ids; the first commit does not hold them, so these are placeholders to
-        /// set to the lamp's own.
+        /// The lamp's USB ids; these are placeholders to set to the lamp's own.
         /// </summary>
         public const int VendorId = 0x16C0;
         public const int ProductId = 0x05DF;

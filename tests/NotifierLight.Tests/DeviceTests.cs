@@ -8,7 +8,7 @@ namespace NotifierLight.Tests
 {
     public class DeviceTests
     {
-        // Job 6: the on-screen lamp is listed, picked by its Id, shows the colour and goes off;
+        // The on-screen lamp is listed, picked by its Id, shows the colour and goes off;
         // its Text is kept in devices.json.
         [Fact]
         public void ScreenBulb_IsListedConnectedAndLit_AndItsTextIsKept()

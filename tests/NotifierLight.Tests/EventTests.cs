@@ -6,7 +6,7 @@ namespace NotifierLight.Tests
 {
     public class EventTests
     {
-        // Job 3: the light test plays and ends by itself, then the Available light; Do-Not-Disturb
+        // The light test plays and ends by itself, then the Available light; Do-Not-Disturb
         // plays the Do-Not-Disturb light until it is switched off.
         [Fact]
         public void LightThread_PlaysTheCurrentEventsPattern()

@@ -13,7 +13,7 @@ namespace NotifierLight.Tests
         const string ScreenBulbRed = @"{ ""options"": { ""LightDevice"": ""ScreenBulb"", ""ShowSplashScreen"": false,
             ""LightTestOnStartup"": false, ""DefaultLight"": { ""Name"": ""Static"", ""Color"": ""Red"" } } }";
 
-        // Job 1: the start loads the settings and the plug-ins, restarts the saved sources and
+        // The start loads the settings and the plug-ins, restarts the saved sources and
         // lights the configured device.
         [Fact]
         public void Start_RestartsSourcesAndLightsTheConfiguredLamp()
@@ -34,7 +34,7 @@ namespace NotifierLight.Tests
             Assert.Equal(Color.Black.ToArgb(), lamp.BackColor.ToArgb());
         }
 
-        // Job 5: what the user changed is back after a restart.
+        // What the user changed is back after a restart.
         [Fact]
         public void Restart_KeepsTheChangedPatternAndColour()
         {
@@ -95,7 +95,7 @@ namespace NotifierLight.Tests
             }
         }
 
-        // Job 3 and the hotkey: Do-Not-Disturb from WM_HOTKEY plays PauseLight, and again returns
+        // The hotkey: Do-Not-Disturb from WM_HOTKEY plays PauseLight, and again returns
         // to the Available light.
         [Fact]
         public void PauseHotkey_TogglesDoNotDisturb()

@@ -8,7 +8,7 @@ namespace NotifierLight.Tests
 {
     public class PatternTests
     {
-        // Job 2: every pattern is offered by name, its colour is edited under it, it plays on the
+        // Every pattern is offered by name, its colour is edited under it, it plays on the
         // device, and a colour change restarts it.
         [Fact]
         public void Pattern_ChosenByName_PlaysItsColour_AndRestartsOnAColourChange()

@@ -37,7 +37,7 @@ namespace NotifierLight.Tests
             finally { thread.Stop(); }
         }
 
-        // Job 10: a Process source lights while the process runs, and goes off when it ends.
+        // A Process source lights while the process runs, and goes off when it ends.
         [Fact]
         public void Process_LightsWhileTheProcessRuns()
         {
@@ -64,7 +64,7 @@ namespace NotifierLight.Tests
             Plugins.Loaded.RemoveEventPlugin(source);
         }
 
-        // Job 12: drive space at or below the threshold, and CPU usage above its percentage,
+        // Drive space at or below the threshold, and CPU usage above its percentage,
         // turn their events on.
         [Fact]
         public void SystemParams_DriveSpaceAndCPUUsage()
@@ -93,7 +93,7 @@ namespace NotifierLight.Tests
             Plugins.Loaded.RemoveEventPlugin(source);
         }
 
-        // Job 11: session switches never arrive on Linux, so the handler is called for each
+        // Session switches never arrive on Linux, so the handler is called for each
         // reason it handles.
         [Fact]
         public void SessionLocked_HandlesEachReason()
@@ -117,7 +117,7 @@ namespace NotifierLight.Tests
             Plugins.Loaded.RemoveEventPlugin(source);
         }
 
-        // Job 14: Ambilight shows the average colour of the screen.
+        // Ambilight shows the average colour of the screen.
         [Fact]
         public void Ambilight_ShowsTheScreensColour()
         {

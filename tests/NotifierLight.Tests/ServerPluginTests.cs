@@ -14,7 +14,7 @@ namespace NotifierLight.Tests
     {
         const string Maildir = "/tmp/notifierlight-servers/imap/mail/nltest/";
 
-        // Job 8: GotMail is on while the INBOX holds an unseen message and off once it is seen;
+        // GotMail is on while the INBOX holds an unseen message and off once it is seen;
         // a wrong password leaves it off.
         [Fact]
         public void GotMail_OnWhileTheInboxHoldsUnseenMail()
@@ -65,7 +65,7 @@ namespace NotifierLight.Tests
             return cmd.ExecuteScalar();
         }
 
-        // Job 9: the query's scalar is compared with CompareResult by Operate, on each poll.
+        // The query's scalar is compared with CompareResult by Operate, on each poll.
         [Fact]
         public void ODBC_ComparesTheQueryResult()
         {

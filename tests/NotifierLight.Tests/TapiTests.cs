@@ -12,7 +12,7 @@ namespace NotifierLight.Tests
     /// </summary>
     public class TapiTests
     {
-        // Job 13: the lines are listed; on the chosen line Offering and DialTone turn IncomingCall
+        // The lines are listed; on the chosen line Offering and DialTone turn IncomingCall
         // on, Connected turns ConnectedCall on and IncomingCall off, Disconnected and any other
         // state turn both off. Each state is logged.
         [Fact]

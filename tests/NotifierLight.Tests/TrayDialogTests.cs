@@ -9,14 +9,14 @@ using Xunit;
 namespace NotifierLight.Tests
 {
     /// <summary>
-    /// The tray menu's jobs, through MainForm's handlers.
+    /// The tray menu's dialogs and actions, through MainForm's handlers.
     /// </summary>
     public class TrayDialogTests
     {
         const string NoDevice = @"{ ""options"": { ""ShowSplashScreen"": false, ""LightTestOnStartup"": false,
             ""DefaultLight"": { ""Name"": ""Static"", ""Color"": ""Red"" } } }";
 
-        // Job 4: a source is added with its file, comes back at the next start, is added once
+        // A source is added with its file, comes back at the next start, is added once
         // only where the factory says so, and its removal drops its file and queue keys.
         [Fact]
         public void EventSource_AddRestartRemove()
@@ -48,7 +48,7 @@ namespace NotifierLight.Tests
             finally { form.Exit(); }
         }
 
-        // Job 6: picking the on-screen lamp lights it, shows its colour in the tray icon and is
+        // Picking the on-screen lamp lights it, shows its colour in the tray icon and is
         // kept for the next start.
         [Fact]
         public void PickDevice_LightsItAndTheTrayIcon()
@@ -68,7 +68,7 @@ namespace NotifierLight.Tests
             finally { form.Exit(); }
         }
 
-        // Job 7: the options dialog shows the hidden settings in advanced mode and saves the
+        // The options dialog shows the hidden settings in advanced mode and saves the
         // options when it closes.
         [Fact]
         public void Options_AdvancedModeShowsHiddenSettings_AndClosingSaves()
