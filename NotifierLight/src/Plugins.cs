@@ -87,15 +87,15 @@ namespace NotifierLight
                 var plugin = Plugs.FirstOrDefault(p => p.Name == kvp.Value);
                 if (plugin != null)
                 {
-                    var fEventPlugin = new EventPlugin();
-                    fEventPlugin.ID = kvp.Key;
-                    fEventPlugin.Factory = plugin;
-                    fEventPlugin.Instance = plugin.CreateEventPlugin();
-                    fActiveEventPlugins.Add(fEventPlugin);
+                    var eventPlugin = new EventPlugin();
+                    eventPlugin.ID = kvp.Key;
+                    eventPlugin.Factory = plugin;
+                    eventPlugin.Instance = plugin.CreateEventPlugin();
+                    fActiveEventPlugins.Add(eventPlugin);
                     // Saved plug-in data is loaded before StartPlugin so the plug-in starts with
                     // its settings.
-                    NLInit.settings.LoadDatPlug(fEventPlugin.ID, fEventPlugin.Instance);
-                    fEventPlugin.Instance.StartPlugin();
+                    NLInit.settings.LoadDatPlug(eventPlugin.ID, eventPlugin.Instance);
+                    eventPlugin.Instance.StartPlugin();
                 }
             }
 
@@ -103,18 +103,18 @@ namespace NotifierLight
         public EventPlugin NewEventPlugin(IEventPluginFactory factory)
         {
 
-            var fEventPlugin = new EventPlugin();
-            fEventPlugin.Instance = factory.CreateEventPlugin();
-            fEventPlugin.Instance.StartPlugin();
-            fEventPlugin.Factory = factory;
+            var eventPlugin = new EventPlugin();
+            eventPlugin.Instance = factory.CreateEventPlugin();
+            eventPlugin.Instance.StartPlugin();
+            eventPlugin.Factory = factory;
             // A new GUID becomes the plug-in's ID, and with it the suffix of its event keys.
-            fEventPlugin.ID = Guid.NewGuid().ToString();
+            eventPlugin.ID = Guid.NewGuid().ToString();
             // Recorded in Sources so StartEventPlugins recreates it on the next run.
-            NLInit.opt.Sources.Add(fEventPlugin.ID, fEventPlugin.Factory.Name);
-            fActiveEventPlugins.Add(fEventPlugin);
+            NLInit.opt.Sources.Add(eventPlugin.ID, eventPlugin.Factory.Name);
+            fActiveEventPlugins.Add(eventPlugin);
             NLInit.UpdateEventQueue();
 
-            return fEventPlugin;
+            return eventPlugin;
         }
 
         public void RemoveEventPlugin(EventPlugin plugin)
